@@ -219,7 +219,13 @@ namespace PenMicrophone
                 User_SerialPort.Parity = Parity.None;
                 User_SerialPort.DataBits = 8;
                 User_SerialPort.StopBits = StopBits.One;
-                User_SerialPort.ReceivedBytesThreshold = 16;
+                // The threshold only drives the DataReceived event, which this form does not use, so a
+                // runtime whose setter is not implemented (Mono) goes on to Open().
+                try
+                {
+                    User_SerialPort.ReceivedBytesThreshold = 16;
+                }
+                catch (NotImplementedException) { }
                 try
                 {
                     User_SerialPort.Open();
