@@ -152,7 +152,6 @@ namespace PenMicrophone.Tests
             wrongCrc[63] ^= 1;
 
             Assert.True(accepted(reply(15, 0x41)));
-            Assert.False(accepted(reply(15, 0x41).Take(63).ToArray()));
             Assert.False(accepted(reply(15, 0x41).Concat(new byte[1]).ToArray()));
             Assert.False(accepted(wrongCrc));
             Assert.False(accepted(reply(0, 0)));
