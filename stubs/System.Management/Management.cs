@@ -45,7 +45,7 @@ namespace System.Management
         {
         }
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern long readlink(string path, byte[] buffer, long size);
 
         // The path a link points at, or the entry's own path when it is no link.

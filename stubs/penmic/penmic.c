@@ -20,7 +20,7 @@
 
 static const unsigned char chip_id[12] = {0x32, 0x4D, 0x15, 0x0A, 0x47, 0x38, 0x31, 0x33, 0x06, 0x5F, 0xFF, 0x2E};
 static unsigned char owner[20];
-static unsigned char colour = 2;
+static const unsigned char colour = 2;
 static unsigned char power = 1;
 static const char *link_name = "COM3";
 
