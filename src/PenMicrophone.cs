@@ -213,8 +213,8 @@ namespace PenMicrophone
                 bool QuerySuccessFlag = true;
                 //获取选中项的字符串
                 string Temp = SerialPortNameList[CommSel_comboBox.SelectedIndex];
-                //获取串口号(默认截取倒数第5位开始的4个字符长度)
-                User_SerialPort.PortName = Temp.Substring(Temp.Length - 5, 4);
+                //获取串口号(截取最后一个"(COM"之后、")"之前的字符)
+                User_SerialPort.PortName = Temp.Substring(Temp.LastIndexOf("(COM") + 1).TrimEnd(')');
                 User_SerialPort.BaudRate = 115200;
                 User_SerialPort.Parity = Parity.None;
                 User_SerialPort.DataBits = 8;

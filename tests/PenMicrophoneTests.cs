@@ -51,8 +51,8 @@ namespace PenMicrophone.Tests
 
             ComboBox ports = program.Get<ComboBox>("CommSel_comboBox");
             Assert.Collection(ports.Items.Cast<string>(),
-                port => Assert.Matches(@"^/dev/pts/\d+ \(COM3\)$", port),
-                port => Assert.Matches(@"^/dev/pts/\d+ \(COM4\)$", port));
+                port => Assert.Matches(@"^/dev/pts/\d+ \(COM12\)$", port),
+                port => Assert.Matches(@"^/dev/pts/\d+ \(COM3\)$", port));
             Assert.True(ports.Enabled);
         }
 
@@ -62,6 +62,9 @@ namespace PenMicrophone.Tests
             Button onOff = program.Get<Button>("UartOnOff_button");
             GroupBox device = program.Get<GroupBox>("Device_groupBox");
 
+            // COM3, then COM12, whose two-digit number the port name keeps.
+            Open(1);
+            Assert.Equal("串口关闭", onOff.Text);
             Open(0);
             Assert.Equal("串口关闭", onOff.Text);
             Assert.True(device.Enabled);
@@ -77,7 +80,7 @@ namespace PenMicrophone.Tests
         [Fact]
         public void ReadShowsTheOwnerOfTheDevice()
         {
-            Open(0);
+            Open(1);
             program.Click("Read_button");
 
             Assert.Equal("张三", name.Text);
@@ -88,7 +91,7 @@ namespace PenMicrophone.Tests
         [Fact]
         public void WriteStoresANewOwnerThatTheNextReadShows()
         {
-            Open(0);
+            Open(1);
             program.Click("Read_button");
             program.OnForm(() => name.Text = "李四Li");
             program.Click("Write_button");
@@ -101,7 +104,7 @@ namespace PenMicrophone.Tests
         [Fact]
         public void WriteSendsNothingForARejectedName()
         {
-            Open(0);
+            Open(1);
             program.Click("Read_button");
             string owner = name.Text;
             int shown = program.Messages.Count;
@@ -126,7 +129,7 @@ namespace PenMicrophone.Tests
         [Fact]
         public void ReadFromADeviceWithThePowerOffStoresNothing()
         {
-            Open(1);
+            Open(0);
             program.Click("Read_button");
 
             Assert.Contains("请打开设备电源", program.Messages.Last());

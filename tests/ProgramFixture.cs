@@ -30,7 +30,7 @@ namespace PenMicrophone.Tests
     /// Starts the program through its entry point, once for the run (a second form in one process
     /// trips the single-instance guard, which kills the process), in an empty temp folder and on a
     /// thread of its own. A timer on that thread closes each message box, answering No, and keeps
-    /// its caption and text. Then two pen microphone stand-ins link COM3 (owner 张三) and COM4
+    /// its caption and text. Then two pen microphone stand-ins link COM3 (owner 张三) and COM12
     /// (power off) in that folder.
     /// </summary>
     public class ProgramFixture : IDisposable
@@ -56,7 +56,7 @@ namespace PenMicrophone.Tests
             ui.Start();
             Wait(() => (Form = Application.OpenForms.OfType<PenMicrophone>().FirstOrDefault()) != null && Form.Visible);
             StartDevice("COM3", "-n", "张三");
-            StartDevice("COM4", "-o");
+            StartDevice("COM12", "-o");
         }
 
         public T Get<T>(string name) where T : Control
