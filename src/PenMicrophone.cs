@@ -272,7 +272,7 @@ namespace PenMicrophone
         {
             bool    Device_Msg_ValidFlag = false;  //Device code
             int     Analysis_Index;
-            if (user_recived_data.Length == 64)
+            if (user_recived_data.Length == USBDATA_BYTE_QUANTITY)
             {
                 // To check the CRC verity value is right
                 if (CRC8.crc8_ver(user_recived_data, USBDATA_BYTE_QUANTITY) == @"CRC8 VerRight")
@@ -464,8 +464,7 @@ namespace PenMicrophone
         /// <param name="e"></param>
         private void Read_button_Click(object sender, EventArgs e)
         {
-            // 0 equals USB_READ_COMMAND, so this literal must stay in step with that constant.
-            DeviceCommunicationProcess(0);
+            DeviceCommunicationProcess(USB_READ_COMMAND);
             bool ErrorFlag = false;
             String str = null;
 
@@ -614,10 +613,9 @@ namespace PenMicrophone
                             {
                                 this.NameArry[i] = codeByte[i];
                             } 
-                            // 1 equals USB_WRITE_COMMAND. The frame carries the chip ID from the
-                            // last successful read, which is why writing is enabled only after
-                            // one.
-                            DeviceCommunicationProcess(1);
+                            // The frame carries the chip ID from the last successful read, which
+                            // is why writing is enabled only after one.
+                            DeviceCommunicationProcess(USB_WRITE_COMMAND);
                         }
                     }
                     else
