@@ -146,9 +146,7 @@ namespace PenMicrophone
             {
                 using (ManagementObjectSearcher my_searcher = new ManagementObjectSearcher("select * from Win32_PnPEntity"))
                 {
-                    ManagementObjectCollection ManageObjToGet;
-                    ManageObjToGet = my_searcher.Get();
-                    foreach (ManagementObject manageObj in ManageObjToGet)
+                    foreach (ManagementObject manageObj in my_searcher.Get())
                     {
                         if (manageObj.Properties["NAME"].Value != null)
                         {
@@ -369,7 +367,7 @@ namespace PenMicrophone
             try
             {
                 received_data_List.Clear();
-                User_SerialPort.Write(send_data, 0, (int)senddata_length);
+                User_SerialPort.Write(send_data, 0, senddata_length);
                 // Short pause after the write before the caller starts polling for the reply.
                 System.Threading.Thread.Sleep(20);
             }
@@ -446,8 +444,7 @@ namespace PenMicrophone
                     if (BytesToReadOld != 0)
                     {
                         byte[] received_data = new byte[User_SerialPort.BytesToRead];
-                        int receive_data_length = (UInt16)received_data.Length;
-                        User_SerialPort.Read(received_data, 0, receive_data_length);
+                        User_SerialPort.Read(received_data, 0, received_data.Length);
                         received_data_List.Add(received_data);
                         // The list was cleared above, so index 0 is the buffer just read.
                         DeviceValidFlag = DeviceReceiveDataAnalysis(received_data_List[0], this_frame_controller_command);
