@@ -208,7 +208,7 @@ namespace PenMicrophone
             //If the port is closed, open it; otherwise close it.
             if (Button_This.Text.Equals("串口开启") == true && this.CommSel_comboBox.SelectedIndex != -1)
             {
-                bool QuerySuccessFlag = true;
+                bool OpenSuccessFlag = true;
                 //获取选中项的字符串
                 string Temp = SerialPortNameList[CommSel_comboBox.SelectedIndex];
                 //获取串口号(截取最后一个"(COM"之后、")"之前的字符)
@@ -230,10 +230,10 @@ namespace PenMicrophone
                 }
                 catch
                 {
-                    QuerySuccessFlag = false;
+                    OpenSuccessFlag = false;
                 }
 
-                if (QuerySuccessFlag == true)
+                if (OpenSuccessFlag == true)
                 {
                     Button_This.Text = "串口关闭";
                     this.CommSel_comboBox.Enabled = false;
@@ -310,7 +310,7 @@ namespace PenMicrophone
         /// <summary>
         ///  Combine send data,waiting to send to the device.
         /// </summary>      
-        private void DeviceSendDataCombine(byte FormalCommand)
+        private void DeviceSendDataCombine(byte this_frame_controller_command)
         {
             int SendData_Index;
             // Zeroes more than the 64 bytes sent, so every field not set below, such as colour and
@@ -319,10 +319,10 @@ namespace PenMicrophone
 
             send_data[USB_SRC_ADDRESS] = USB_HOST_ID;
             send_data[USB_DES_ADDRESS] = USB_DEVICE_ID;
-            send_data[USB_COMMAND_ADDRESS] = FormalCommand;
+            send_data[USB_COMMAND_ADDRESS] = this_frame_controller_command;
 
             // This controller command is read....
-            if (FormalCommand == USB_READ_COMMAND)
+            if (this_frame_controller_command == USB_READ_COMMAND)
             {
                 // Clear the Device SN ByteArry
                 Device_SN_Clear();
@@ -509,7 +509,7 @@ namespace PenMicrophone
         /// </summary>
         private void Write_button_Click(object sender, EventArgs e)
         {
-            int i,len,ChineseQuantity;
+            int i,len,DisplayCharQuantity;
             String TempStr;
             byte[] codeByte = new byte[64];
 
@@ -546,7 +546,7 @@ namespace PenMicrophone
                     if (codeByte.Length <= 20)
                     {
                         int StrDisplayWidth = 0;
-                        ChineseQuantity = 0;
+                        DisplayCharQuantity = 0;
                         // Estimates the on-screen width. A byte with the high bit clear is one
                         // ASCII character 14 px wide, and a pair of high-bit bytes is one GB2312
                         // character 26 px wide. The display limit is 128 px. Example: four Chinese
@@ -556,13 +556,13 @@ namespace PenMicrophone
                             if ((codeByte[i] & 0x80) == 0)
                             {
                                 StrDisplayWidth += 14;
-                                ChineseQuantity += 1;
+                                DisplayCharQuantity += 1;
                                 // Each character past the limit is added and then taken back, so
-                                // ChineseQuantity ends as the number of leading characters that
+                                // DisplayCharQuantity ends as the number of leading characters that
                                 // fit.
                                 if(StrDisplayWidth > 128)
                                 {
-                                    ChineseQuantity -= 1;
+                                    DisplayCharQuantity -= 1;
                                 }
                             }
                             else
@@ -578,10 +578,10 @@ namespace PenMicrophone
                                 else
                                 {
                                     StrDisplayWidth += 26;
-                                    ChineseQuantity += 1;
+                                    DisplayCharQuantity += 1;
                                     if (StrDisplayWidth > 128)
                                     {
-                                        ChineseQuantity -= 1; 
+                                        DisplayCharQuantity -= 1; 
                                     }
                                 }
 
@@ -594,7 +594,7 @@ namespace PenMicrophone
                             // count can index the string directly. Example: "AB" plus four Chinese
                             // characters is 28 + 104 = 132 px, so the preview keeps "AB" and three
                             // characters (106 px).
-                            TempStr = Name_textBox.Text.Substring(0, ChineseQuantity);
+                            TempStr = Name_textBox.Text.Substring(0, DisplayCharQuantity);
                             if (MessageBox.Show(@"姓名长度超出显示屏显示范围,只能显示如下内容：" + "\r\n" + TempStr + "\r\n" + @"还需要写入吗？"   , @"姓名长度警告", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                             {
                                 ValidFlag = true;
